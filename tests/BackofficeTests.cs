@@ -75,7 +75,8 @@ namespace Tests
                     }
                 });
                 LabelConfig config = new Backoffice("ABC-123").RemoteConfig();
-                server.Wait();
+                // A request that never comes fails the test's asserts instead of hanging it.
+                server.Wait(5000);
                 return config;
             }
             finally
