@@ -17,7 +17,9 @@ namespace BackofficeServer
 
         static void Main(string[] args)
         {
-            string[] labels = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "labels.txt"));
+            Dictionary<string, string[]> labels = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "labels.txt"))
+                .Select(line => line.Split(new[] { Delimiter }, StringSplitOptions.None))
+                .ToDictionary(fields => fields[0]);
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add(args[0]);
             listener.Start();
@@ -37,15 +39,11 @@ namespace BackofficeServer
                 string reply = "";
                 string labelId;
                 string lang;
-                form.TryGetValue("labelid", out labelId);
+                string[] fields;
                 form.TryGetValue("lang", out lang);
-                foreach (string line in labels)
+                if (form.TryGetValue("labelid", out labelId) && labels.TryGetValue(labelId, out fields))
                 {
-                    string[] fields = line.Split(new[] { Delimiter }, StringSplitOptions.None);
-                    if (fields[0] == labelId)
-                    {
-                        reply = string.Join(Delimiter, fields.Skip(1).Take(28).Select(field => field.Replace("{lang}", lang))) + Delimiter + "0";
-                    }
+                    reply = string.Join(Delimiter, fields.Skip(1).Take(28).Select(field => field.Replace("{lang}", lang))) + Delimiter + "0";
                 }
 
                 byte[] bytes = Encoding.UTF8.GetBytes(reply);
