@@ -34,21 +34,6 @@ namespace Tests
             return string.Join("__del__", fields);
         }
 
-        static void SetCustom1(int? custom1)
-        {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\" + LabelSetup.LabelName))
-            {
-                if (custom1 == null)
-                {
-                    key.DeleteValue("Custom1", false);
-                }
-                else
-                {
-                    key.SetValue("Custom1", custom1, RegistryValueKind.DWord);
-                }
-            }
-        }
-
         /// <summary>
         /// Serves the replies in turn (null answers with an HTTP error) and collects the request
         /// bodies.
@@ -56,7 +41,7 @@ namespace Tests
         static LabelConfig Fetch(string culture, int? custom1, List<string> bodies, params string[] replies)
         {
             Thread.CurrentThread.CurrentUICulture = new CultureInfo(culture);
-            SetCustom1(custom1);
+            HelperClassesTests.SetValue(Registry.CurrentUser, @"Software\" + LabelSetup.LabelName, "Custom1", custom1);
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add(LabelSetup.BackofficeLink);
             listener.Start();
@@ -82,7 +67,7 @@ namespace Tests
             finally
             {
                 listener.Close();
-                SetCustom1(null);
+                HelperClassesTests.SetValue(Registry.CurrentUser, @"Software\" + LabelSetup.LabelName, "Custom1", null);
             }
         }
 

@@ -10,9 +10,12 @@ namespace Tests
 {
     public class HelperClassesTests
     {
-        static void SetHardware(string path, string name, string value)
+        /// <summary>
+        /// Sets a registry value, or deletes it when the value is null.
+        /// </summary>
+        internal static void SetValue(RegistryKey root, string path, string name, object value)
         {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(path))
+            using (RegistryKey key = root.CreateSubKey(path))
             {
                 if (value == null)
                 {
@@ -36,10 +39,10 @@ namespace Tests
         [Fact]
         public void MachineIdHashesTheHardwareStringsInTheRegistry()
         {
-            SetHardware(@"HARDWARE\DESCRIPTION\System\CentralProcessor\0", "ProcessorNameString", "Test CPU 3.2GHz");
-            SetHardware(@"HARDWARE\DESCRIPTION\System\BIOS", "BIOSVersion", "BIOS 1.07");
-            SetHardware(@"HARDWARE\DESCRIPTION\System\BIOS", "BaseBoardProduct", "Board X570");
-            SetHardware(@"SYSTEM\CurrentControlSet\Services\disk\Enum", "0", null);
+            SetValue(Registry.LocalMachine, @"HARDWARE\DESCRIPTION\System\CentralProcessor\0", "ProcessorNameString", "Test CPU 3.2GHz");
+            SetValue(Registry.LocalMachine, @"HARDWARE\DESCRIPTION\System\BIOS", "BIOSVersion", "BIOS 1.07");
+            SetValue(Registry.LocalMachine, @"HARDWARE\DESCRIPTION\System\BIOS", "BaseBoardProduct", "Board X570");
+            SetValue(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\disk\Enum", "0", null);
             Global.Cpu = Global.Bios = Global.Board = Global.Disk = null;
             try
             {
@@ -55,9 +58,9 @@ namespace Tests
             }
             finally
             {
-                SetHardware(@"HARDWARE\DESCRIPTION\System\CentralProcessor\0", "ProcessorNameString", null);
-                SetHardware(@"HARDWARE\DESCRIPTION\System\BIOS", "BIOSVersion", null);
-                SetHardware(@"HARDWARE\DESCRIPTION\System\BIOS", "BaseBoardProduct", null);
+                SetValue(Registry.LocalMachine, @"HARDWARE\DESCRIPTION\System\CentralProcessor\0", "ProcessorNameString", null);
+                SetValue(Registry.LocalMachine, @"HARDWARE\DESCRIPTION\System\BIOS", "BIOSVersion", null);
+                SetValue(Registry.LocalMachine, @"HARDWARE\DESCRIPTION\System\BIOS", "BaseBoardProduct", null);
                 Global.Cpu = Global.Bios = Global.Board = Global.Disk = null;
             }
         }
