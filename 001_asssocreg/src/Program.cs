@@ -157,7 +157,9 @@ namespace asssocreg {
 
             // CreateSubKey creates any missing parent keys, so PSDB, shell and open need not exist
             // beforehand.
-            Registry.ClassesRoot.CreateSubKey(@"PSDB\shell\open\command").SetValue("", command, RegistryValueKind.String);
+            RegistryKey commandKey = Registry.ClassesRoot.CreateSubKey(@"PSDB\shell\open\command");
+            commandKey.SetValue("", command, RegistryValueKind.String);
+            commandKey.Close();
             key.Close();
             ChangeNotify();
         }

@@ -280,12 +280,14 @@ namespace Setup
             Stream stream = null;
             try 
             {
-                stream = req.GetRequestStream();
-                stream.Write(postBytes, 0, postBytes.Length);
+                using (stream = req.GetRequestStream())
+                {
+                    stream.Write(postBytes, 0, postBytes.Length);
+                }
 
                 using (WebResponse response = req.GetResponse())
-                using (Stream responseStream = stream = response.GetResponseStream())
-                using (var reader = new StreamReader(stream))
+                using (Stream responseStream = response.GetResponseStream())
+                using (var reader = new StreamReader(responseStream))
                 {
                     return reader.ReadToEnd();
                 }
