@@ -30,7 +30,7 @@ namespace Setup
                 (
                     "all=1&labelid={0}&mark1={1}&lang={2}&key={3}&appver={4}&machineid={5}&pushpop=1",
                     400,
-                    custom1 == null ? 0 : (int)custom1,
+                    custom1 ?? 0,
                     lang ?? "en",
                     key,
                     Helper.VersionString,
@@ -56,7 +56,7 @@ namespace Setup
             }
 
             int? custom1 = LabelSetup.GetCustom1Key();
-            int intCustom1 = custom1 == null ? 0 : (int)custom1;
+            int intCustom1 = custom1 ?? 0;
             // Appended directly to every non-empty link. Empty links stay empty so they never
             // become just the parameter string.
             var readedArgs = Helper.ReadCommandLineArguments();
