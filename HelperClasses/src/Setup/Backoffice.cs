@@ -277,10 +277,9 @@ namespace Setup
             // This is the UTF-8 byte count, not the character count: "é" is 1 char but 2 bytes. It
             // must be set before GetRequestStream.
             req.ContentLength = postBytes.Length;
-            Stream stream = null;
             try 
             {
-                using (stream = req.GetRequestStream())
+                using (Stream stream = req.GetRequestStream())
                 {
                     stream.Write(postBytes, 0, postBytes.Length);
                 }
